@@ -1,0 +1,32 @@
+using System;
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    //--- Conecta un contrato con su servidor de aplicaciones por net.tcp ---
+    public class ServiceWrapper<T>
+    {
+        private T channel;
+
+        //----------------------------------------------------------------------
+        #region ServiceWrapper
+        /// <summary>
+        /// valueA es el nombre del servidor de aplicaciones y valueB su puerto; el servicio
+        /// escucha en net.tcp://valueA:valueB/ con el nombre del contrato.
+        /// </summary>
+        public ServiceWrapper(String valueA, String valueB)
+        {
+            // net.tcp da la sesión que el contrato exige
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            channel = new ChannelFactory<T>(binding, address).CreateChannel();
+        }
+
+        public T Channel
+        {
+            get { return channel; }
+        }
+        #endregion ServiceWrapper
+        //----------------------------------------------------------------------
+    }
+}

@@ -104,12 +104,8 @@ namespace KAcMrenoBD
             }
             catch (TimeoutException error3)
             {
-                InicializaServer();
-                Object StReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (StReturn == null)
-                    return DBNull.Value;
-                else
-                    return (StReturn);
+                // The server may already have applied the delta, so a timeout is not retried.
+                throw new COMException(error3.GetType().FullName + Message);
             }
             catch (Exception error)
             {
@@ -615,17 +611,8 @@ namespace KAcMrenoBD
             }
             catch (TimeoutException error3)
             {
-                InicializaServer();
-                Object[] objData = (Object[])pDataIN;
-
-                Object[] RsOut;
-
-                int TxReturn = com.EjecutarSQL(objData,
-                    out RsOut, out pStError);
-
-                pDataOUT = (RsOut);
-
-                return TxReturn;
+                // The server may already have run the statement, so a timeout is not retried.
+                throw new COMException(error3.GetType().FullName + "  " + Message);
             }
             catch (Exception error)
             {
@@ -642,14 +629,12 @@ namespace KAcMrenoBD
         private void InicializaServer()
         {
             // The channel is rebuilt with the last address values. Set_Appserver must have run at
-            // least once, or both values are null. The old channel is dropped without being closed
-            // or aborted.
+            // least once, or both values are null. Set_Appserver aborts the old channel.
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin reports failed communication by returning 0, not by throwing, so only a
-            // return of 1 is treated as a rejected login here. If the login call itself cannot
-            // reach the service, the caller goes on to retry the operation on the new channel
-            // without a fresh session.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // ProgramLogin reports failed communication by returning 0, not by throwing, and
+            // leaves the new channel faulted, so that state counts as a failed login too.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1
+                || ((IClientChannel)com).State == CommunicationState.Faulted)
                 throw new COMException(g_Txterror);
         }
 
@@ -662,6 +647,8 @@ namespace KAcMrenoBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             // com stays null until this runs. Every forwarding method dereferences it inside its
             // try block, so a call made before Set_Appserver ends up as a COMException from the
             // general catch.
@@ -674,13 +661,25 @@ namespace KAcMrenoBD
 
         public void Dispose()
         {
-            // A faulted channel has to be aborted, because Close on a faulted WCF channel throws.
-            // Only the current channel is released, not the ones replaced during reconnects.
+            // A faulted channel has to be aborted, because Close on a faulted WCF channel throws;
+            // so is one whose Close fails. Channels replaced during reconnects were aborted by
+            // Set_Appserver.
             if (com != null)
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                     ((IClientChannel)com).Abort();
                 else
-                    ((IClientChannel)com).Close();
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
         }
 
         #endregion Metodos de uso interno del proxy

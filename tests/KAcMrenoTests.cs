@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KAcMrenoBD.Tests
@@ -35,6 +37,26 @@ namespace KAcMrenoBD.Tests
             return nombre;
         }
 
+        // Una tabla cuya insercion tarda unos segundos y un canal que espera solo uno: la llamada
+        // vence cuando el servidor ya escribio. El canal es privado y se alcanza por reflexion.
+        private String TablaLenta(KAcMreno proxy, String nombre)
+        {
+            proxy.EjecutarSQL(new Object[] { "CREATE TABLE " + nombre + " (codigo INTEGER, nombre TEXT)" }, out datos, out error);
+            proxy.EjecutarSQL(new Object[] { "CREATE TABLE " + nombre + "_n AS WITH RECURSIVE n(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM n WHERE x < 700) SELECT x FROM n" }, out datos, out error);
+            proxy.EjecutarSQL(new Object[] { "CREATE TRIGGER " + nombre + "_lento AFTER INSERT ON " + nombre + " BEGIN SELECT count(*) FROM " + nombre + "_n a, " + nombre + "_n b, " + nombre + "_n c; END" }, out datos, out error);
+            IContextChannel canal = (IContextChannel)typeof(KAcMreno).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            return nombre;
+        }
+
+        // Espera a que el servidor termine de escribir y cuenta las filas. Mono pierde las sesiones
+        // que se abren mientras corre una llamada cuyo cliente ya cerro la conexion.
+        private Object Contar(KAcMreno proxy, String tabla)
+        {
+            proxy.EjecutarSQL(new Object[] { "UPDATE " + tabla + " SET codigo = codigo" }, out datos, out error);
+            return datos;
+        }
+
         private static readonly Object[] Filas = { new Object[] { 1L, "Ana" }, new Object[] { 2L, "Luis" } };
 
         //----------------------------------------------------------------------
@@ -62,6 +84,12 @@ namespace KAcMrenoBD.Tests
             Assert.Equal(1, proxy.EjecutarSQL(new Object[] { "SELEC 1" }, out datos, out error));
             Assert.Contains("syntax error", error);
             Assert.Empty((Object[])datos);
+
+            using KAcMreno lento = Conectar();
+            String tabla = TablaLenta(lento, "lenta_sql");
+            COMException vencida = Assert.Throws<COMException>(() => lento.EjecutarSQL(new Object[] { "INSERT INTO lenta_sql VALUES (1, 'Ana')" }, out datos, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", vencida.Message);
+            Assert.Equal(new Object[] { 1 }, Contar(proxy, tabla));
         }
 
         [Fact]
@@ -129,6 +157,12 @@ namespace KAcMrenoBD.Tests
             Assert.Contains("UNIQUE", (String)Assert.Single((Object[])mensajes));
             Object parametros = DBNull.Value;
             Assert.Equal(5, ((Object[])proxy.AS_GetRecords(tabla, -1, out registros, 0, "", ref parametros, ref owner)).Length);
+
+            using KAcMreno lento = Conectar();
+            String lenta = TablaLenta(lento, "lenta_delta");
+            COMException vencida = Assert.Throws<COMException>(() => lento.AS_ApplyUpdates(lenta, new Object[] { new Object[] { 1, "Ana" } }, -1, out errores, ref owner));
+            Assert.Contains("El tiempo de inactividad ha sido superado", vencida.Message);
+            Assert.Equal(new Object[] { 1 }, Contar(proxy, lenta));
         }
 
         [Fact]

@@ -62,8 +62,8 @@ namespace KAcMrenoBD
         private Object g_data_in;
         private Object g_data_out;
         private String g_Txterror;
-        private String g_valueA;
-        private String g_valueB;
+        private String g_servidor;
+        private String g_puerto;
 
         public KAcMreno()
         {
@@ -630,7 +630,7 @@ namespace KAcMrenoBD
         {
             // The channel is rebuilt with the last address values. Set_Appserver must have run at
             // least once, or both values are null. Set_Appserver aborts the old channel.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // ProgramLogin reports failed communication by returning 0, not by throwing, and
             // leaves the new channel faulted, so that state counts as a failed login too.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1
@@ -645,8 +645,8 @@ namespace KAcMrenoBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             // com stays null until this runs. Every forwarding method dereferences it inside its

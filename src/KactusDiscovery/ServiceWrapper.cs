@@ -11,14 +11,13 @@ namespace KactusDiscovery
         //----------------------------------------------------------------------
         #region ServiceWrapper
         /// <summary>
-        /// valueA es el nombre del servidor de aplicaciones y valueB su puerto; el servicio
-        /// escucha en net.tcp://valueA:valueB/ con el nombre del contrato.
+        /// El servicio escucha en net.tcp://servidor:puerto/ con el nombre del contrato.
         /// </summary>
-        public ServiceWrapper(String valueA, String valueB)
+        public ServiceWrapper(String servidor, String puerto)
         {
             // net.tcp da la sesión que el contrato exige
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
             channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
 

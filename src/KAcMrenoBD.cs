@@ -365,13 +365,13 @@ namespace KAcMrenoBD
                 // Communication and timeout failures during login come back as return 0 with the
                 // message in p_txtError instead of a COM error. The caller has to check the text,
                 // because 0 here does not mean success.
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = error2.Message;
                 return 0;
             }
             catch (TimeoutException error3)
             {
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = error3.Message;
                 return 0;
             }
